@@ -1,4 +1,3 @@
-using Interop.DSICLIENTXLib;
 using System.IO;
 using System.Xml;
 
