@@ -238,15 +238,12 @@ namespace Mercury
                 m_sUserTraceData = m_sXMLResponse = m_sProcessData = null;
         }
         /// <summary>
-        /// Writes the request type, then copies only non-null fields, so anything absent from the
+        /// Copies only non-null fields, then writes the request type, so anything absent from the
         /// reply leaves the record's existing value untouched. Empty elements give empty strings
         /// and are posted. Always returns true.
         /// </summary>
         public bool PostResults(CTerminalRec tr)
         {
-            // Written unconditionally and before the other fields. If cReqType was never set, the
-            // char default '\0' is posted.
-            tr.Rsp_PutAuthorizationType(m_cReqType);
             // CmdStatus fills the authorization code, TextResponse the message, AcqRefData the
             // response image and AuthCode the authorization number.
             if (sCmdStatus != null)
@@ -269,6 +266,9 @@ namespace Mercury
             // Balance element.
             if (sBalance != null)
                 tr.Rsp_PutBalance(sBalance);
+            // Written unconditionally and after the other fields, since the response image (79 to
+            // 198) covers byte 127. If cReqType was never set, the char default '\0' is posted.
+            tr.Rsp_PutAuthorizationType(m_cReqType);
             return true;
         }
     }

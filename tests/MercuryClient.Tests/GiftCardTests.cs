@@ -1,0 +1,147 @@
+using System.IO;
+using System.Xml.Linq;
+using RegRead;
+using TerminalRecord;
+using Xunit;
+
+namespace Mercury.Tests
+{
+    /// <summary>
+    /// Gift card runs and the B / I test switches through Program.Main, then GiftCardRequest's
+    /// rules.
+    /// </summary>
+    public class GiftCardTests
+    {
+        private static byte[] Gift(char cType, string sAmount)
+        {
+            byte[] rec = Terminal.Record(cType, sAmount, "2001");
+            Terminal.Put(rec, 30, "6050110000000001");
+            return rec;
+        }
+
+        [Fact]
+        public void AnIssueThenABalancePostTheBalanceAndTheRequestType()
+        {
+            using (Terminal t = new Terminal())
+            {
+                byte[] rsp = t.Run(Gift('I', "25.00"));
+                Assert.Equal("Ap", Terminal.Get(rsp, 25, 2));
+                Assert.Equal("25.00", Terminal.Get(rsp, 210, 8));
+                Assert.Equal('I', (char) rsp[127]);
+
+                rsp = t.Run(Gift('B', "0.00"));
+                Assert.Equal("Ap", Terminal.Get(rsp, 25, 2));
+                Assert.Equal("25.00", Terminal.Get(rsp, 210, 8));
+                Assert.Equal('B', (char) rsp[127]);
+            }
+        }
+
+        [Fact]
+        public void ANoNSFSaleForMoreThanTheBalanceIsDeclinedAndLeavesIt()
+        {
+            using (Terminal t = new Terminal())
+            {
+                t.Run(Gift('I', "25.00"));
+                byte[] rsp = t.Run(Gift('N', "40.00"));
+                Assert.Equal("De", Terminal.Get(rsp, 25, 2));
+                Assert.Equal("Insufficient balance", Terminal.Get(rsp, 27, 30));
+                Assert.Equal("0.00", Terminal.Get(rsp, 220, 8));
+                Assert.Equal("25.00", Terminal.Get(rsp, 210, 8));
+                Assert.Equal("25.00", Terminal.Get(t.Run(Gift('B', "0.00")), 210, 8));
+            }
+        }
+
+        [Fact]
+        public void TheTestSwitchesIssueAndQueryAFixedCardWithoutARequestFile()
+        {
+            using (Terminal t = new Terminal())
+            {
+                byte[] rsp = t.Run(null, "I");
+                Assert.Equal("Ap", Terminal.Get(rsp, 25, 2));
+                Assert.Equal("500.00", Terminal.Get(rsp, 210, 8));
+                Assert.Equal('I', (char) rsp[127]);
+
+                rsp = t.Run(null, "B");
+                Assert.Equal("500.00", Terminal.Get(rsp, 210, 8));
+                Assert.Equal('B', (char) rsp[127]);
+                Assert.False(File.Exists("C:/POS/Request.In"));
+            }
+        }
+
+        [Fact]
+        public void AGiftRunGoesToTheGiftHostNotTheCreditHost()
+        {
+            using (Terminal t = new Terminal())
+            {
+                t.Run(Gift('I', "25.00"));
+                Assert.Contains("Balance.6050110000000001=25.00", t.Book("g1.localhost"));
+                Assert.Equal("", t.Book("x1.localhost"));
+            }
+        }
+
+        private static XElement Transaction(char cType, byte[] rec)
+        {
+            Terminal.Settings("x1.localhost", "595901", "MEMO42");
+            CRegRead regread = new CRegRead();
+            regread.RegRead();
+            CTerminalRec tr = new CTerminalRec(rec);
+            GiftCardRequest req = new GiftCardRequest();
+            switch (cType)
+            {
+                case 'I': req.FormatIssue(tr, regread); break;
+                case 'G': req.FormatReload(tr, regread); break;
+                case 'O': req.FormatReturn(tr, regread); break;
+                case 'B': req.FormatBalance(tr, regread); break;
+                case 'N': req.FormatNoNSFSale(tr, regread); break;
+                case 'i': req.FormatVoidIssue(tr, regread); break;
+                case 'g': req.FormatVoidReload(tr, regread); break;
+                case 'o': req.FormatVoidReturn(tr, regread); break;
+                case 'n': req.FormatVoidXmlSale(tr, regread); break;
+            }
+            return XDocument.Parse(req.sXMLRequest).Root.Element("Transaction");
+        }
+
+        [Theory]
+        [InlineData('i', "VoidIssue")]
+        [InlineData('g', "VoidReload")]
+        [InlineData('o', "VoidReturn")]
+        [InlineData('n', "VoidSale")]
+        public void VoidsSendTheRecordsRefNoAndAuthCode(char cType, string sTranCode)
+        {
+            byte[] rec = Gift(cType, "5.00");
+            Terminal.Put(rec, 250, "R77");
+            Terminal.Put(rec, 106, "A12345");
+            XElement tx = Transaction(cType, rec);
+            Assert.Equal(sTranCode, (string) tx.Element("TranCode"));
+            Assert.Equal("2001", (string) tx.Element("InvoiceNo"));
+            Assert.Equal("R77", (string) tx.Element("RefNo"));
+            Assert.Equal("A12345", (string) tx.Element("TranInfo").Element("AuthCode"));
+        }
+
+        [Theory]
+        [InlineData('I', "Issue")]
+        [InlineData('G', "Reload")]
+        [InlineData('O', "Return")]
+        [InlineData('B', "Balance")]
+        [InlineData('N', "NoNSFSale")]
+        public void OthersSendTheOrderNumberAsInvoiceNoAndRefNo(char cType, string sTranCode)
+        {
+            byte[] rec = Gift(cType, "5.00");
+            Terminal.Put(rec, 250, "R77");
+            Terminal.Put(rec, 106, "A12345");
+            XElement tx = Transaction(cType, rec);
+            Assert.Equal(sTranCode, (string) tx.Element("TranCode"));
+            Assert.Equal("2001", (string) tx.Element("InvoiceNo"));
+            Assert.Equal("2001", (string) tx.Element("RefNo"));
+            Assert.Equal("", (string) tx.Element("TranInfo").Element("AuthCode"));
+        }
+
+        [Fact]
+        public void Track2IsSentWhenTheCardUseFlagIsSet()
+        {
+            XElement account = Transaction('I', Terminal.Swiped(Gift('I', "5.00"))).Element("Account");
+            Assert.Equal(";4111111111111111=26121010000000000000?", (string) account.Element("Track2"));
+            Assert.Null(account.Element("AcctNo"));
+        }
+    }
+}
