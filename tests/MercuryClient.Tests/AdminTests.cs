@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using RegRead;
 using Xunit;
 
 namespace Mercury.Tests
@@ -72,11 +71,8 @@ namespace Mercury.Tests
         [Fact]
         public void OptionalElementsAreWrittenOnlyWhenSetAndExpDateOnlyWithBothParts()
         {
-            Terminal.Settings("x1.localhost", "595901", "MEMO42");
-            CRegRead regread = new CRegRead();
-            regread.RegRead();
             adminRequest req = new adminRequest();
-            req.FormatBSummary(regread);
+            req.FormatBSummary(Terminal.ReadSettings());
             XElement admin = XDocument.Parse(req.sXMLRequest).Root.Element("Admin");
             Assert.Equal(new[] { "Memo", "MerchantID", "TranCode" }, admin.Elements().Select(e => e.Name.LocalName));
 

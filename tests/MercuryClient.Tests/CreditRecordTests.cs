@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Xml.Linq;
-using RegRead;
 using TerminalRecord;
 using Xunit;
 
@@ -12,14 +11,6 @@ namespace Mercury.Tests
     /// </summary>
     public class CreditRecordTests
     {
-        private static CRegRead Settings()
-        {
-            Terminal.Settings("x1.localhost", "595901", "MEMO42");
-            CRegRead regread = new CRegRead();
-            regread.RegRead();
-            return regread;
-        }
-
         private static XElement Transaction(ccRequest req)
         {
             return XDocument.Parse(req.sXMLRequest).Root.Element("Transaction");
@@ -31,14 +22,14 @@ namespace Mercury.Tests
             byte[] rec = Terminal.Record('S', "12.50", "1001");
             Terminal.Put(rec, 250, "R77");
             ccRequest req = new ccRequest();
-            req.FormatSale(new CTerminalRec(rec), Settings());
+            req.FormatSale(new CTerminalRec(rec), Terminal.ReadSettings());
             XElement tx = Transaction(req);
             Assert.Equal("4111111111111111", (string) tx.Element("Account").Element("AcctNo"));
             Assert.Equal("1226", (string) tx.Element("Account").Element("ExpDate"));
             Assert.Null(tx.Element("Account").Element("Track2"));
             Assert.Equal("1001", (string) tx.Element("RefNo"));
 
-            req.FormatSale(new CTerminalRec(Terminal.Swiped(rec)), Settings());
+            req.FormatSale(new CTerminalRec(Terminal.Swiped(rec)), Terminal.ReadSettings());
             tx = Transaction(req);
             Assert.Equal(";4111111111111111=26121010000000000000?", (string) tx.Element("Account").Element("Track2"));
             Assert.Null(tx.Element("Account").Element("AcctNo"));
@@ -52,7 +43,7 @@ namespace Mercury.Tests
             Terminal.Put(rec, 180, "60601");
             Terminal.Put(rec, 189, "123");
             ccRequest req = new ccRequest();
-            req.FormatPreAuth(new CTerminalRec(rec), Settings());
+            req.FormatPreAuth(new CTerminalRec(rec), Terminal.ReadSettings());
             XElement tx = Transaction(req);
             Assert.Equal(new[] { "Allow" }, tx.Elements("PartialAuth").Select(e => e.Value));
             Assert.Equal("12.50", (string) tx.Element("Amount").Element("Authorize"));
@@ -67,10 +58,10 @@ namespace Mercury.Tests
             Terminal.Put(rec, 67, "PD1");
             Terminal.Put(rec, 79, "ACQ1");
             ccRequest req = new ccRequest();
-            req.FormatVoid(new CTerminalRec(rec), Settings());
+            req.FormatVoid(new CTerminalRec(rec), Terminal.ReadSettings());
             Assert.Equal("0.00", (string) Transaction(req).Element("Amount").Element("Gratuity"));
 
-            req.FormatReversal(new CTerminalRec(rec), Settings());
+            req.FormatReversal(new CTerminalRec(rec), Terminal.ReadSettings());
             XElement tx = Transaction(req);
             Assert.Equal("VoidSale", (string) tx.Element("TranCode"));
             Assert.Null(tx.Element("Amount").Element("Gratuity"));
@@ -85,7 +76,7 @@ namespace Mercury.Tests
             byte[] rec = Terminal.Record('F', "12.50", "1001");
             Terminal.Put(rec, 130, "ACQ9");
             ccRequest req = new ccRequest();
-            req.FormatCapture(new CTerminalRec(rec), Settings());
+            req.FormatCapture(new CTerminalRec(rec), Terminal.ReadSettings());
             XElement tx = Transaction(req);
             Assert.Equal("PreAuthCapture", (string) tx.Element("TranCode"));
             Assert.Equal("Allow", (string) tx.Element("PartialAuth"));
@@ -104,11 +95,11 @@ namespace Mercury.Tests
             CTerminalRec tr = new CTerminalRec(rec);
             ccRequest req = new ccRequest();
             if (cType == 'A')
-                req.FormatAdjust(tr, Settings());
+                req.FormatAdjust(tr, Terminal.ReadSettings());
             else if (cType == 'V')
-                req.FormatVoid(tr, Settings());
+                req.FormatVoid(tr, Terminal.ReadSettings());
             else
-                req.FormatQuery(tr, Settings());
+                req.FormatQuery(tr, Terminal.ReadSettings());
             Assert.Equal("R77", (string) Transaction(req).Element("RefNo"));
             Assert.Equal("1001", (string) Transaction(req).Element("InvoiceNo"));
         }

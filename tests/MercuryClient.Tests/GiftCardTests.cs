@@ -81,9 +81,7 @@ namespace Mercury.Tests
 
         private static XElement Transaction(char cType, byte[] rec)
         {
-            Terminal.Settings("x1.localhost", "595901", "MEMO42");
-            CRegRead regread = new CRegRead();
-            regread.RegRead();
+            CRegRead regread = Terminal.ReadSettings();
             CTerminalRec tr = new CTerminalRec(rec);
             GiftCardRequest req = new GiftCardRequest();
             switch (cType)
@@ -102,11 +100,17 @@ namespace Mercury.Tests
         }
 
         [Theory]
-        [InlineData('i', "VoidIssue")]
-        [InlineData('g', "VoidReload")]
-        [InlineData('o', "VoidReturn")]
-        [InlineData('n', "VoidSale")]
-        public void VoidsSendTheRecordsRefNoAndAuthCode(char cType, string sTranCode)
+        [InlineData('i', "VoidIssue", "R77", "A12345")]
+        [InlineData('g', "VoidReload", "R77", "A12345")]
+        [InlineData('o', "VoidReturn", "R77", "A12345")]
+        [InlineData('n', "VoidSale", "R77", "A12345")]
+        [InlineData('I', "Issue", "2001", "")]
+        [InlineData('G', "Reload", "2001", "")]
+        [InlineData('O', "Return", "2001", "")]
+        [InlineData('B', "Balance", "2001", "")]
+        [InlineData('N', "NoNSFSale", "2001", "")]
+        public void VoidsSendTheRecordsRefNoAndAuthCodeAndOthersTheOrderNumber(char cType, string sTranCode,
+            string sRefNo, string sAuthCode)
         {
             byte[] rec = Gift(cType, "5.00");
             Terminal.Put(rec, 250, "R77");
@@ -114,26 +118,8 @@ namespace Mercury.Tests
             XElement tx = Transaction(cType, rec);
             Assert.Equal(sTranCode, (string) tx.Element("TranCode"));
             Assert.Equal("2001", (string) tx.Element("InvoiceNo"));
-            Assert.Equal("R77", (string) tx.Element("RefNo"));
-            Assert.Equal("A12345", (string) tx.Element("TranInfo").Element("AuthCode"));
-        }
-
-        [Theory]
-        [InlineData('I', "Issue")]
-        [InlineData('G', "Reload")]
-        [InlineData('O', "Return")]
-        [InlineData('B', "Balance")]
-        [InlineData('N', "NoNSFSale")]
-        public void OthersSendTheOrderNumberAsInvoiceNoAndRefNo(char cType, string sTranCode)
-        {
-            byte[] rec = Gift(cType, "5.00");
-            Terminal.Put(rec, 250, "R77");
-            Terminal.Put(rec, 106, "A12345");
-            XElement tx = Transaction(cType, rec);
-            Assert.Equal(sTranCode, (string) tx.Element("TranCode"));
-            Assert.Equal("2001", (string) tx.Element("InvoiceNo"));
-            Assert.Equal("2001", (string) tx.Element("RefNo"));
-            Assert.Equal("", (string) tx.Element("TranInfo").Element("AuthCode"));
+            Assert.Equal(sRefNo, (string) tx.Element("RefNo"));
+            Assert.Equal(sAuthCode, (string) tx.Element("TranInfo").Element("AuthCode"));
         }
 
         [Fact]

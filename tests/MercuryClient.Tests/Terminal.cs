@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using Microsoft.Win32;
+using RegRead;
 using Xunit;
 
 // Main, the working directory and the registry are shared by the whole process.
@@ -44,6 +45,17 @@ namespace Mercury.Tests
                 key.SetValue("MerchantID", sMerchantID);
                 key.SetValue("Memo", sMemo);
             }
+        }
+
+        /// <summary>
+        /// The test settings, read as Main reads them.
+        /// </summary>
+        public static CRegRead ReadSettings()
+        {
+            Settings("x1.localhost", "595901", "MEMO42");
+            CRegRead regread = new CRegRead();
+            regread.RegRead();
+            return regread;
         }
 
         /// <summary>
