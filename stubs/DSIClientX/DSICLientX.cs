@@ -117,7 +117,8 @@ namespace DSICLIENTXLib
                 TranResponse(request, NextAuthCode(), sPurchase, Money(Math.Abs(dApplied)), m_Book[sKey]));
         }
 
-        // Reports the open batch; BatchClose also starts the next batch with an empty book.
+        // Reports the open batch; BatchClose also starts the next batch with no purchases or returns,
+        // and leaves the auth code count and any card balances as they are.
         private string Admin(Dictionary<string, string> request)
         {
             string sTranCode = Field(request, "TranCode");
@@ -133,9 +134,8 @@ namespace DSICLIENTXLib
 
             if (sTranCode == "BatchClose")
             {
-                string sAuthCode = BookValue("AuthCode");
-                m_Book.Clear();
-                m_Book["AuthCode"] = sAuthCode;
+                foreach (string sKey in new string[] { "CreditPurchaseCount", "CreditPurchaseAmount", "CreditReturnCount", "CreditReturnAmount" })
+                    m_Book.Remove(sKey);
                 m_Book["BatchNo"] = (int.Parse(sBatchNo) + 1).ToString();
             }
             return Reply("Success", sTranCode == "BatchClose" ? "Batch closed" : "Batch summary", delegate (XmlWriter writer)
