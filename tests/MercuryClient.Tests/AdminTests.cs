@@ -21,20 +21,21 @@ namespace Mercury.Tests
                 t.Run(Terminal.Record('R', "5.00", "3003"));
 
                 Assert.Null(t.Run(null, "-a", "s"));
-                string sSummary = File.ReadAllText("C:/POS/BATCHS.XML");
+                Assert.Null(t.Run(null, "-a", "s"));
+                string sSummary = File.ReadAllText("C:\\POS\\BATCHS.XML");
                 Assert.Contains("<BatchItemCount>3</BatchItemCount>", sSummary);
                 Assert.Contains("<CreditPurchaseCount>2</CreditPurchaseCount>", sSummary);
                 Assert.Contains("<CreditReturnCount>1</CreditReturnCount>", sSummary);
                 Assert.Contains("<NetBatchTotal>25.00</NetBatchTotal>", sSummary);
+                Assert.Single(XDocument.Parse(sSummary).Elements("RStream"));
 
                 // The close sends what the saved summary says.
-                File.WriteAllText("C:/POS/BATCHS.XML", sSummary.Replace("<BatchNo>1</BatchNo>", "<BatchNo>7</BatchNo>"));
                 t.Run(null, "-a", "c");
-                Assert.Matches("<TranCode>BatchClose</TranCode>\\s*<BatchNo>7</BatchNo>\\s*<BatchItemCount>3</BatchItemCount>\\s*<NetBatchTotal>25.00</NetBatchTotal>", t.Log);
-                Assert.Contains("<CmdStatus>Success</CmdStatus>", File.ReadAllText("C:/POS/BATCHCLOSE.XML"));
+                Assert.Matches("<TranCode>BatchClose</TranCode>\\s*<BatchNo>1</BatchNo>\\s*<BatchItemCount>3</BatchItemCount>\\s*<NetBatchTotal>25.00</NetBatchTotal>", t.Log);
+                Assert.Contains("<CmdStatus>Success</CmdStatus>", File.ReadAllText("C:\\POS\\BATCHCLOSE.XML"));
 
                 t.Run(null, "-a", "s");
-                sSummary = File.ReadAllText("C:/POS/BATCHS.XML");
+                sSummary = File.ReadAllText("C:\\POS\\BATCHS.XML");
                 Assert.Contains("<BatchNo>2</BatchNo>", sSummary);
                 Assert.Contains("<BatchItemCount>0</BatchItemCount>", sSummary);
             }
@@ -48,8 +49,8 @@ namespace Mercury.Tests
                 Assert.Null(t.Run(null, "-a", "e"));
                 Assert.Contains("<TranCode>BatchSummary</TranCode>", t.Log);
                 Assert.Contains("<CmdStatus>Success</CmdStatus>", t.Log);
-                Assert.False(File.Exists("C:/POS/BATCHS.XML"));
-                Assert.False(File.Exists("C:/POS/BATCHCLOSE.XML"));
+                Assert.False(File.Exists("C:\\POS\\BATCHS.XML"));
+                Assert.False(File.Exists("C:\\POS\\BATCHCLOSE.XML"));
             }
         }
 

@@ -72,10 +72,10 @@ namespace Mercury.Tests
         {
             using (Terminal t = new Terminal())
             {
-                File.WriteAllBytes("C:/POS/Request.In", Terminal.Record('S', "12.50", "1001"));
-                Terminal.Main(new string[] { "C:/POS/Request.In" });
-                Assert.False(File.Exists("C:/POS/Response.Out"));
-                File.Delete("C:/POS/Request.In");
+                File.WriteAllBytes("Request.In", Terminal.Record('S', "12.50", "1001"));
+                Terminal.Main(new string[] { "Request.In" });
+                Assert.False(File.Exists("Response.Out"));
+                File.Delete("Request.In");
 
                 Assert.Null(t.Run(null));
                 Assert.Equal("", t.Log);

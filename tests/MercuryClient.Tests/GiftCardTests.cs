@@ -64,7 +64,7 @@ namespace Mercury.Tests
                 rsp = t.Run(null, "B");
                 Assert.Equal("500.00", Terminal.Get(rsp, 210, 8));
                 Assert.Equal('B', (char) rsp[127]);
-                Assert.False(File.Exists("C:/POS/Request.In"));
+                Assert.False(File.Exists("Request.In"));
             }
         }
 

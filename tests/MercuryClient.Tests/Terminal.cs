@@ -12,9 +12,9 @@ using Xunit;
 namespace Mercury.Tests
 {
     /// <summary>
-    /// Plays the POS terminal: a fresh folder holding C:/POS as the working directory, the
-    /// settings in the registry, request records written at the record's offsets, and runs of
-    /// Program.Main as the terminal starts the client.
+    /// Plays the POS terminal: a fresh folder as the working directory (under Mono the code's
+    /// C:\POS\ paths are file names in it), the settings in the registry, request records
+    /// written at the record's offsets, and runs of Program.Main as the terminal starts the client.
     /// </summary>
     internal sealed class Terminal : IDisposable
     {
@@ -24,7 +24,7 @@ namespace Mercury.Tests
         public Terminal()
         {
             string sFolder = Path.Combine(Path.GetTempPath(), "mercury-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(sFolder, "C:", "POS"));
+            Directory.CreateDirectory(sFolder);
             m_sOldFolder = Environment.CurrentDirectory;
             Environment.CurrentDirectory = sFolder;
             Settings("x1.localhost;b2.localhost", "595901", "MEMO42");
@@ -99,15 +99,15 @@ namespace Mercury.Tests
         /// </summary>
         public byte[] Run(byte[] request, params string[] switches)
         {
-            File.Delete("C:/POS/Response.Out");
+            File.Delete("Response.Out");
             if (request != null)
-                File.WriteAllBytes("C:/POS/Request.In", request);
+                File.WriteAllBytes("Request.In", request);
             string[] args = new string[2 + switches.Length];
-            args[0] = "C:/POS/Request.In";
-            args[1] = "C:/POS/Response.Out";
+            args[0] = "Request.In";
+            args[1] = "Response.Out";
             switches.CopyTo(args, 2);
             Main(args);
-            return File.Exists("C:/POS/Response.Out") ? File.ReadAllBytes("C:/POS/Response.Out") : null;
+            return File.Exists("Response.Out") ? File.ReadAllBytes("Response.Out") : null;
         }
 
         public static void Main(string[] args)
@@ -117,7 +117,7 @@ namespace Mercury.Tests
 
         public string Log
         {
-            get { return File.Exists("C:/POS/MPS.log") ? File.ReadAllText("C:/POS/MPS.log") : ""; }
+            get { return File.Exists("C:\\POS\\MPS.log") ? File.ReadAllText("C:\\POS\\MPS.log") : ""; }
         }
 
         /// <summary>
