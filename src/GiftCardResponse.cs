@@ -152,7 +152,9 @@ namespace Mercury
             settings.IgnoreWhitespace = true;
             using (XmlReader reader = XmlReader.Create(new StringReader(m_sXMLResponse)))
             {
-                while (reader.Read())
+                // An element that ReadStartElement has already moved onto is taken without
+                // another Read, so a first child or the sibling of an empty element is parsed.
+                while (reader.NodeType == XmlNodeType.Element || reader.Read())
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
@@ -235,7 +237,7 @@ namespace Mercury
         {
             m_sAcctNo = m_sAuthorize = m_sAuthCode = m_sCmdStatus = m_sDSIXReturnCode = m_sExpDate = m_sInvoiceNo = m_sMerchantID =
                 m_sOperatorID = m_sPurchase = m_sRefNo = m_sAcqRefData = m_sResponseOrigin = m_sResponseText = m_sTerminalID = m_sTranCode =
-                m_sUserTraceData = m_sXMLResponse = m_sProcessData = null;
+                m_sUserTraceData = m_sXMLResponse = m_sProcessData = m_sBalance = null;
         }
         /// <summary>
         /// Copies only non-null fields, then writes the request type, so anything absent from the

@@ -67,9 +67,9 @@ namespace Mercury
                 else if (args[2] == "-a")
                 {
                     bAdmin = true;
-                    // "-a" needs a fourth argument. Its first character selects 's' for summary,
-                    // 'c' for close or 'e' for echo, and any other character builds no request.
-                    cAdmin = args[3].ToCharArray()[0];
+                    // "-a" takes a fourth argument. Its first character selects 's' for summary,
+                    // 'c' for close or 'e' for echo; any other character, or none, builds no request.
+                    cAdmin = args.Length > 3 ? args[3].ToCharArray()[0] : '\0';
                 }
                 else if (args[2] == "B")        // Check or Gift Balance inquiry
                 {
@@ -432,8 +432,7 @@ namespace Mercury
         public static byte[] Req_GetTerminalRecord()
         {
             // Returns the request record, or null when the file does not exist. On access denied
-            // it waits for a key and returns the all-zero 256-byte buffer, so Main continues with
-            // that buffer.
+            // it waits for a key and returns null too, so Main ends without a response file.
             string sFileName = sInputFile;
             int bytesRead;
 
@@ -453,7 +452,7 @@ namespace Mercury
                 {
                     Console.WriteLine("File Exception: {0}", e);
                     Console.ReadKey();
-                    return bCTermRec;
+                    return null;
                 }
                 // Create a reader on this file
                 BinaryReader br = new BinaryReader(fs);

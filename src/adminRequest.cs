@@ -52,7 +52,7 @@ namespace Mercury
             sXMLRequest = sBatchNo = sBatchItemCount = sNetBatchTotal = sCreditPurchaseCount = sCreditPurchaseAmount =
             sCreditReturnCount = sCreditReturnAmount = sDebitPurchaseCount = sDebitPurchaseAmount =
             sDebitReturnCount = sDebitReturnAmount = sMerchantID = sOrderID = sRefNo = sAcctNo = sExpireMonth = sExpireYear = 
-             sOperatorID = sPartialAuth = sReferenceID = sChargeType = sMemo = sAuthorizationCode = null;
+             sOperatorID = sPartialAuth = sReferenceID = sChargeType = sMemo = sAuthorizationCode = sChargeTotal = null;
 
         }
         /// <summary>

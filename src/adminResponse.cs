@@ -213,7 +213,9 @@ namespace Mercury
             settings.IgnoreWhitespace = true;
             using (XmlReader reader = XmlReader.Create(new StringReader(m_sXMLResponse)))
             {
-                while (reader.Read())
+                // An element that ReadStartElement has already moved onto is taken without
+                // another Read, so a first child or the sibling of an empty element is parsed.
+                while (reader.NodeType == XmlNodeType.Element || reader.Read())
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {

@@ -665,7 +665,7 @@ namespace TerminalRecord{
 			}
 			if(i == 0) return "";
 			String sAscii = encoding.GetString(trec, nStart, i);
-			sAscii.TrimEnd();
+			sAscii = sAscii.TrimEnd();
 			return sAscii;
 		}
 		public void PutString(String ss, int nStart, int nLength)
@@ -705,7 +705,7 @@ namespace TerminalRecord{
 		{
 			// The header starts with "21" and the number padded to three digits. For example, n =
 			// 7 gives "21007".
-			String temp = ("21" + n.ToString().PadLeft(3, '0')).PadRight(22 + '\0');
+			String temp = ("21" + n.ToString().PadLeft(3, '0')).PadRight(22, '\0');
 			PutString(temp, 0, 22);
 		}
 
@@ -786,8 +786,7 @@ namespace TerminalRecord{
 		public int Req_GetTransactionCode()
 		{
 			string str = GetString(27, 3);
-			// A field of spaces is not empty here, and int.Parse rejects all-white text with a
-			// FormatException.
+			// A field of spaces reads as empty and gives 0.
 			if(str.Length > 0) return int.Parse(str);
 			return 0;
 		}
@@ -826,11 +825,11 @@ namespace TerminalRecord{
 		}
 		public string Req_Gratuity()
 		{
-			return GetString(57, 8);
+			return GetString(171, 8);
 		}
 		public string Req_GetProcessData()
 		{
-			return GetString(67, 16);
+			return GetString(199, 16);
 		}
 		public decimal Req_GetDecimalAmount()
 		{
@@ -981,14 +980,13 @@ namespace TerminalRecord{
 		// Responses:
 		public void Rsp_PutUCtype(int uctype)
 		{
-			// Stores the ASCII digit, so 3 is stored as 51 ('3'). Rsp_GetUCtype returns the raw
-			// byte, so it gives 51, not 3.
+			// Stores the ASCII digit, so 3 is stored as 51 ('3'). Rsp_GetUCtype gives back 3.
 			trec[24] = (byte) (48 + uctype);
 		}
 		public int Rsp_GetUCtype()
 		{
 			byte b = trec[24];
-			return b;
+			return b - 48;
 		}
 		public void Rsp_PutAuthorizationCode(string s)
 		{
@@ -1171,6 +1169,7 @@ namespace RegRead {
 				sk2 = sk1.CreateSubKey("Mercury",
 					Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
 			sk1 = sk2;
+			sk3.Close(); sk4.Close(); sk5.Close();
 
 			// Registry exists.
 			sServerIP = 

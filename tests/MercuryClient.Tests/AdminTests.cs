@@ -58,10 +58,13 @@ namespace Mercury.Tests
         public void FieldsAreMatchedByNameWhereverTheyStandAndANullReplyClearsThem()
         {
             adminResponse rsp = new adminResponse();
-            rsp.sXMLResponse = "<RStream>\n<NetBatchTotal>4.00</NetBatchTotal>\n<A>\n<B>\n<BatchNo>9</BatchNo>\n</B>\n</A>\n</RStream>";
+            rsp.sXMLResponse = "<RStream><NetBatchTotal>4.00</NetBatchTotal><A><B><BatchNo>9</BatchNo>"
+                + "<DebitReturnCount/><CreditReturnCount>1</CreditReturnCount></B></A></RStream>";
             rsp.ParseXMLResponse();
             Assert.Equal("9", rsp.sBatchNo);
             Assert.Equal("4.00", rsp.sNetBatchTotal);
+            Assert.Equal("", rsp.sDebitReturnCount);
+            Assert.Equal("1", rsp.sCreditReturnCount);
 
             rsp.sXMLResponse = null;
             rsp.ParseXMLResponse();
@@ -73,6 +76,7 @@ namespace Mercury.Tests
         public void OptionalElementsAreWrittenOnlyWhenSetAndExpDateOnlyWithBothParts()
         {
             adminRequest req = new adminRequest();
+            req.sChargeTotal = "7.00";
             req.FormatBSummary(Terminal.ReadSettings());
             XElement admin = XDocument.Parse(req.sXMLRequest).Root.Element("Admin");
             Assert.Equal(new[] { "Memo", "MerchantID", "TranCode" }, admin.Elements().Select(e => e.Name.LocalName));

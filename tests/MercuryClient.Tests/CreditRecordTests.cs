@@ -29,7 +29,9 @@ namespace Mercury.Tests
             Assert.Null(tx.Element("Account").Element("Track2"));
             Assert.Equal("1001", (string) tx.Element("RefNo"));
 
-            req.FormatSale(new CTerminalRec(Terminal.Swiped(rec)), Terminal.ReadSettings());
+            // The rest of the Track2 field padded with spaces, as in a record filled with them.
+            Terminal.Put(Terminal.Swiped(rec), 95, "  ");
+            req.FormatSale(new CTerminalRec(rec), Terminal.ReadSettings());
             tx = Transaction(req);
             Assert.Equal(";4111111111111111=26121010000000000000?", (string) tx.Element("Account").Element("Track2"));
             Assert.Null(tx.Element("Account").Element("AcctNo"));
@@ -55,11 +57,12 @@ namespace Mercury.Tests
         public void ReversalDropsTheGratuityThatAVoidSendsAndAddsAcqRefAndProcessData()
         {
             byte[] rec = Terminal.Record('r', "12.50", "1001");
-            Terminal.Put(rec, 67, "PD1");
+            Terminal.Put(rec, 171, "2.00");
+            Terminal.Put(rec, 199, "PD1");
             Terminal.Put(rec, 79, "ACQ1");
             ccRequest req = new ccRequest();
             req.FormatVoid(new CTerminalRec(rec), Terminal.ReadSettings());
-            Assert.Equal("0.00", (string) Transaction(req).Element("Amount").Element("Gratuity"));
+            Assert.Equal("2.00", (string) Transaction(req).Element("Amount").Element("Gratuity"));
 
             req.FormatReversal(new CTerminalRec(rec), Terminal.ReadSettings());
             XElement tx = Transaction(req);
@@ -144,13 +147,14 @@ namespace Mercury.Tests
             CTerminalRec tr = new CTerminalRec();
             tr.Rsp_PutAuthorizationNumber("OLD123");
             ccResponse rsp = new ccResponse();
-            rsp.sXMLResponse = "<RStream>\n<CmdResponse>\n<CmdStatus>Declined</CmdStatus>\n</CmdResponse>\n"
-                + "<TranResponse>\n<Amount>\n<Purchase>7.00</Purchase>\n</Amount>\n</TranResponse>\n</RStream>";
+            rsp.sXMLResponse = "<RStream><CmdResponse><CmdStatus>Declined</CmdStatus></CmdResponse>"
+                + "<TranResponse><RefNo>77</RefNo><Amount><Purchase>7.00</Purchase></Amount></TranResponse></RStream>";
             rsp.ParseXMLResponse();
             rsp.PostResults(tr);
             byte[] rec = tr.GetTerminalRecord();
             Assert.Equal("De", Terminal.Get(rec, 25, 2));
             Assert.Equal("7.00", Terminal.Get(rec, 230, 8));
+            Assert.Equal("77", Terminal.Get(rec, 240, 6));
             Assert.Equal("OLD123", Terminal.Get(rec, 57, 6));
             Assert.Equal("", Terminal.Get(rec, 220, 8));
         }

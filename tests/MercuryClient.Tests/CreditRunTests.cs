@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using RegRead;
@@ -68,12 +69,18 @@ namespace Mercury.Tests
         }
 
         [Fact]
-        public void FewerThanTwoArgumentsOrAMissingRequestFileWriteNothing()
+        public void FewerThanTwoArgumentsOrAMissingOrUnreadableRequestFileWriteNothing()
         {
             using (Terminal t = new Terminal())
             {
                 File.WriteAllBytes("Request.In", Terminal.Record('S', "12.50", "1001"));
                 Terminal.Main(new string[] { "Request.In" });
+                Assert.False(File.Exists("Response.Out"));
+
+                // Access denied, even for root, while the file is immutable.
+                Chattr("+i");
+                try { Terminal.Main(new string[] { "Request.In", "Response.Out" }); }
+                finally { Chattr("-i"); }
                 Assert.False(File.Exists("Response.Out"));
                 File.Delete("Request.In");
 
@@ -81,6 +88,11 @@ namespace Mercury.Tests
                 Assert.Equal("", t.Log);
                 Assert.Equal("", t.Book("x1.localhost"));
             }
+        }
+
+        private static void Chattr(string sFlag)
+        {
+            Process.Start(new ProcessStartInfo("chattr", sFlag + " Request.In") { UseShellExecute = false }).WaitForExit();
         }
 
         [Fact]

@@ -123,6 +123,27 @@ namespace Mercury.Tests
         }
 
         [Fact]
+        public void ACompactReplyPostsItsBalanceAndAClearedResponseNoLongerDoes()
+        {
+            GiftCardResponse rsp = new GiftCardResponse();
+            rsp.sXMLResponse = "<RStream><CmdResponse><CmdStatus>Approved</CmdStatus></CmdResponse><TranResponse>"
+                + "<Amount><Purchase>9.00</Purchase><Authorize/><Balance>9.00</Balance></Amount></TranResponse></RStream>";
+            rsp.ParseXMLResponse();
+            byte[] rec = new byte[256];
+            rsp.PostResults(new CTerminalRec(rec));
+            Assert.Equal("Ap", Terminal.Get(rec, 25, 2));
+            Assert.Equal("9.00", Terminal.Get(rec, 210, 8));
+
+            rsp.Clear();
+            rsp.sXMLResponse = "<RStream><CmdResponse><CmdStatus>Declined</CmdStatus></CmdResponse></RStream>";
+            rsp.ParseXMLResponse();
+            rec = new byte[256];
+            rsp.PostResults(new CTerminalRec(rec));
+            Assert.Equal("De", Terminal.Get(rec, 25, 2));
+            Assert.Equal("", Terminal.Get(rec, 210, 8));
+        }
+
+        [Fact]
         public void Track2IsSentWhenTheCardUseFlagIsSet()
         {
             XElement account = Transaction('I', Terminal.Swiped(Gift('I', "5.00"))).Element("Account");
