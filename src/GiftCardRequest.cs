@@ -354,7 +354,7 @@ namespace Mercury
         /// <summary>
         /// Selected by 'n'. It sends TranCode "VoidSale" with the record's RefNo and AuthCode.
         /// </summary>
-        public void FormatVoidXmlSale(TerminalRecord.CTerminalRec tr, RegRead.CRegRead regread)
+        public void FormatVoidSale(TerminalRecord.CTerminalRec tr, RegRead.CRegRead regread)
         {
             // Merchant information
             this.Clear();

@@ -309,7 +309,7 @@ namespace Mercury
                     break;
 
                 case 'n':       // Void NoNSF Sale Request
-                    giftCardRequest.FormatVoidXmlSale(cTermRec, regread);
+                    giftCardRequest.FormatVoidSale(cTermRec, regread);
                     sXMLRequest = giftCardRequest.sXMLRequest;
                     if (bDebug == true)
                     {

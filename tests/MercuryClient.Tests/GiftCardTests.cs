@@ -94,7 +94,7 @@ namespace Mercury.Tests
                 case 'i': req.FormatVoidIssue(tr, regread); break;
                 case 'g': req.FormatVoidReload(tr, regread); break;
                 case 'o': req.FormatVoidReturn(tr, regread); break;
-                case 'n': req.FormatVoidXmlSale(tr, regread); break;
+                case 'n': req.FormatVoidSale(tr, regread); break;
             }
             return XDocument.Parse(req.sXMLRequest).Root.Element("Transaction");
         }
