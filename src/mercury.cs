@@ -289,7 +289,7 @@ namespace Mercury
 			// Read the builder only after the using block, because disposing the writer flushes
 			// the closing tags. The text starts with an XML declaration naming utf-16 because the
 			// target is a StringBuilder.
-			m_sXMLRequest = (string) sb.ToString();
+			m_sXMLRequest = sb.ToString();
 		}
 
 		public bool FormatAdjust(CTerminalRec tr, CRegRead regread){
@@ -688,7 +688,7 @@ namespace TerminalRecord{
 		{
 			trec[22] = (byte) s;
 			// Byte 23 is zeroed with every status write.
-			trec[23] = (byte) 0;
+			trec[23] = 0;
 		}
 		public int GetMessageStatus()
 		{
@@ -748,17 +748,15 @@ namespace TerminalRecord{
 		{
 			String sTranAmt = GetString( 171, 8); 
 			if (sTranAmt == null) 
-				return (decimal) 0;
+				return 0;
 			if (sTranAmt.Length < 3)
-				return (decimal) 0;
+				return 0;
 			// Same decimal-point removal as Req_GetDecimalAmount. For example, "00005.00" gives
 			// 500, then 5.00.
 			String sFormatted = sTranAmt.Substring(0, sTranAmt.Length-3) + 
 				sTranAmt.Substring(sTranAmt.Length - 2, 2);
 			long nAmt = long.Parse(sFormatted);
-			decimal dAmt = (decimal) nAmt;
-			decimal dec = (decimal) 100;
-			return dAmt / dec;
+			return nAmt / 100m;
 		}
 		public void Req_PutUCType(int n)
 		{
@@ -835,7 +833,7 @@ namespace TerminalRecord{
 		{
 			String sTranAmt = GetString( 97, 8); 
 			if (sTranAmt.Length < 3)
-				return (decimal) 0;
+				return 0;
 
 			// ugly fix: for negative numbers, leading slot is '-'
 			sTranAmt = sTranAmt.Replace('-', ' ');
@@ -847,9 +845,7 @@ namespace TerminalRecord{
 			// The minus has become a space, which long.Parse accepts as leading white space, so a
 			// negative amount comes back as its magnitude.
 			long nAmt = long.Parse(sFormatted);
-			decimal dAmt = (decimal) nAmt;
-			decimal dec = (decimal) 100;
-			return dAmt / dec;
+			return nAmt / 100m;
 		}
 		public void Req_PutAuthorizationCode(string AuthCode)
 		{
@@ -915,7 +911,7 @@ namespace TerminalRecord{
 		}
 		public void Req_PutCashOutFlag(char t)
 		{
-			String cof = new String((char) t, 1);
+			String cof = new String(t, 1);
 			PutString(cof, 128, 1);
 		}
 		public char Req_GetCashOutFlag()
@@ -1101,10 +1097,10 @@ namespace TerminalRecord{
 		public void Rsp_PutTxID(Int32 id)
 		{
 			// Same byte order as Req_PutTxID, low byte at 251.
-			trec[251] = (byte) ((int) id & 0xFF);
-			trec[252] = (byte) (((int) id / 256) & 0xFF);
-			trec[253] = (byte) (((int) id / 65536) & 0xFF);
-			trec[254] = (byte) (((int) id / 16777216) & 0xFF);
+			trec[251] = (byte) (id & 0xFF);
+			trec[252] = (byte) ((id / 256) & 0xFF);
+			trec[253] = (byte) ((id / 65536) & 0xFF);
+			trec[254] = (byte) ((id / 16777216) & 0xFF);
 		}
 		public void Rsp_PutMerchantID(string s)
 		{
