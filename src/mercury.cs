@@ -628,7 +628,6 @@ namespace TerminalRecord{
 
 		public CTerminalRec(byte[] tr)
 		{
-			trec = new byte[256];
 			// Keeps the caller's array itself, not a copy, so every Put writes through to the
 			// caller's buffer. Offsets reach 255, so the array must hold at least 256 bytes.
 			trec = tr;
@@ -655,7 +654,6 @@ namespace TerminalRecord{
 
 		public String GetString(int nStart, int nLength)
 		{
-			System.Text.Encoding encoding = System.Text.Encoding.ASCII;
 			int i;
 			for(i = 0; i < nLength; i++)
 			{
@@ -664,17 +662,13 @@ namespace TerminalRecord{
 				if(trec[nStart + i] == 0) break;
 			}
 			if(i == 0) return "";
-			String sAscii = encoding.GetString(trec, nStart, i);
-			sAscii = sAscii.TrimEnd();
-			return sAscii;
+			return Encoding.ASCII.GetString(trec, nStart, i).TrimEnd();
 		}
 		public void PutString(String ss, int nStart, int nLength)
 		{
-			System.Text.Encoding encoding = System.Text.Encoding.ASCII;
 			// Longer strings are cut to nLength, and characters outside ASCII are written as '?'.
 			// A null string throws.
-			string sAscii = ss.PadRight(nLength, '\0');
-			encoding.GetBytes(sAscii, 0, nLength, trec, nStart);
+			Encoding.ASCII.GetBytes(ss.PadRight(nLength, '\0'), 0, nLength, trec, nStart);
 		}		
 		public void PutMessageType(int t)
 		{
@@ -696,17 +690,14 @@ namespace TerminalRecord{
 		}
 		public int GetTerminalNumber()
 		{
-			String sTermNum = GetString(2, 3);
 			// int.Parse throws on a blank or non-digit field.
-			int nTermNum = int.Parse(sTermNum);
-			return nTermNum;
+			return int.Parse(GetString(2, 3));
 		}
 		public void PutTerminalNumber(int n)
 		{
 			// The header starts with "21" and the number padded to three digits. For example, n =
 			// 7 gives "21007".
-			String temp = ("21" + n.ToString().PadLeft(3, '0')).PadRight(22, '\0');
-			PutString(temp, 0, 22);
+			PutString(("21" + n.ToString().PadLeft(3, '0')).PadRight(22, '\0'), 0, 22);
 		}
 
 		///*****************GetTxID*****************************************
@@ -778,8 +769,7 @@ namespace TerminalRecord{
 		}
 		public void Req_PutTransactionCode(int n)
 		{
-			string temp = n.ToString().PadLeft(3, '0');
-			PutString(temp, 27, 3);
+			PutString(n.ToString().PadLeft(3, '0'), 27, 3);
 		}
 		public int Req_GetTransactionCode()
 		{
@@ -818,8 +808,7 @@ namespace TerminalRecord{
 		}
 		public string Req_GetAmount()
 		{
-			String amtStr = GetString(97, 8);
-			return amtStr;
+			return GetString(97, 8);
 		}
 		public string Req_Gratuity()
 		{
@@ -883,8 +872,7 @@ namespace TerminalRecord{
 		}
 		public string Req_GetOperatorID()
 		{
-			String opID = GetString(122, 4);
-			return opID;
+			return GetString(122, 4);
 		}
 		public void Req_PutEmployeeNumber(string empNo)
 		{
@@ -896,33 +884,25 @@ namespace TerminalRecord{
 		}
 		public void Req_PutAuthorizationType(char t)
 		{
-			string at = t.ToString();
-			PutString(at, 127, 1);
+			PutString(t.ToString(), 127, 1);
 		}
 		public char Req_GetAuthorizationType()
 		{
 			string at = GetString(127, 1);
 			if(at == "") return (char) 0;
 			else{
-				char[] ts = new char[1];
-				ts = at.ToCharArray(0, 1);
-				return ts[0];
+				return at.ToCharArray(0, 1)[0];
 			}
 		}
 		public void Req_PutCashOutFlag(char t)
 		{
-			String cof = new String(t, 1);
-			PutString(cof, 128, 1);
+			PutString(new String(t, 1), 128, 1);
 		}
 		public char Req_GetCashOutFlag()
 		{
-			String cof = GetString(128, 1);
-			char[] ts = new char[1];
 			// Throws when the field is empty. Req_GetAuthorizationType returns (char) 0 in that
 			// case instead.
-			ts = cof.ToCharArray(0, 1);
-			
-			return ts[0];
+			return GetString(128, 1).ToCharArray(0, 1)[0];
 		}
 		public void Req_PutPinPadKsn(byte[] ppk)
 		{
@@ -981,8 +961,7 @@ namespace TerminalRecord{
 		}
 		public int Rsp_GetUCtype()
 		{
-			byte b = trec[24];
-			return b - 48;
+			return trec[24] - 48;
 		}
 		public void Rsp_PutAuthorizationCode(string s)
 		{
