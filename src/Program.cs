@@ -413,8 +413,7 @@ namespace Mercury
                 giftCardResponse.PostResults(cResponseRec);
                 // The response record is rebuilt from the parsed reply and replaces the output
                 // file.
-                byte[] rTr = cResponseRec.GetTerminalRecord();
-                Rsp_PutTerminalRecord(rTr);
+                Rsp_PutTerminalRecord(cResponseRec.GetTerminalRecord());
             }       // end bGift
             else    // neither bAdmin nor bGift
             {
@@ -423,8 +422,7 @@ namespace Mercury
                 // Parse and populate the response into creditCardResponse
                 creditCardResponse.ParseXMLResponse();
                 creditCardResponse.PostResults(cResponseRec);
-                byte[] rTr = cResponseRec.GetTerminalRecord();
-                Rsp_PutTerminalRecord(rTr);
+                Rsp_PutTerminalRecord(cResponseRec.GetTerminalRecord());
             } // end else
         }
 
@@ -433,19 +431,16 @@ namespace Mercury
         {
             // Returns the request record, or null when the file does not exist. On access denied
             // it waits for a key and returns null too, so Main ends without a response file.
-            string sFileName = sInputFile;
-            int bytesRead;
-
             // Set up some byte arrays
             byte[] bCTermRec = new byte[256];
 
-            if (System.IO.File.Exists(sFileName))
+            if (System.IO.File.Exists(sInputFile))
             {
                 // Open the file
                 FileStream fs;
                 try
                 {
-                    fs = System.IO.File.Open(sFileName, System.IO.FileMode.Open);
+                    fs = System.IO.File.Open(sInputFile, System.IO.FileMode.Open);
                 }
 
                 catch (UnauthorizedAccessException e)
@@ -464,8 +459,7 @@ namespace Mercury
                         // A file shorter than 256 bytes gives a shorter array, holding only the
                         // bytes that were read.
                         bCTermRec = br.ReadBytes(256);
-                        bytesRead = bCTermRec.Length;
-                        if (bytesRead < 1) // can't happen we would hit the eof
+                        if (bCTermRec.Length < 1) // can't happen we would hit the eof
                             return null;
                     }
                     // For an empty file PeekChar returns -1, and the all-zero 256-byte buffer is
@@ -490,10 +484,8 @@ namespace Mercury
         {
             // FileMode.Create truncates any existing file. rec must hold at least 256 bytes, and
             // only the first 256 are written.
-            string sFileName = sOutputFile;
-
             // Create the file.
-            using (BinaryWriter bw = new BinaryWriter(File.Open(sFileName, FileMode.Create)))
+            using (BinaryWriter bw = new BinaryWriter(File.Open(sOutputFile, FileMode.Create)))
             {
                 try
                 {
