@@ -209,8 +209,6 @@ namespace Mercury
             if (m_sXMLResponse == null)
                 return;
 
-            System.Xml.XmlReaderSettings settings = new XmlReaderSettings();
-            settings.IgnoreWhitespace = true;
             using (XmlReader reader = XmlReader.Create(new StringReader(m_sXMLResponse)))
             {
                 // An element that ReadStartElement has already moved onto is taken without

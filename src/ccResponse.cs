@@ -142,8 +142,6 @@ namespace Mercury
         /// </summary>
         public void ParseXMLResponse()
         {
-            System.Xml.XmlReaderSettings settings = new XmlReaderSettings();
-            settings.IgnoreWhitespace = true;
             using (XmlReader reader = XmlReader.Create(new StringReader(m_sXMLResponse)))
             {
                 // An element that ReadStartElement has already moved onto is taken without
